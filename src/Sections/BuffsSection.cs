@@ -71,9 +71,10 @@ public class BuffsSection : IAeroltSection
 
     public void OnShown()
     {
-        // Counts are seeded from the body before the grid is rebuilt, so both show the same state.
-        _list.RefreshIcons();
+        // Counts are seeded from the body before the rows and the grid are redrawn, so both show
+        // the selected player's state.
         SeedFromBody();
+        _list.RefreshIcons();
         RebuildOwnedGrid();
     }
 
