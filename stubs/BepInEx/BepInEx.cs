@@ -12,16 +12,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
 
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -43,16 +36,16 @@ namespace BepInEx.Logging
     /// <summary>Prints each line to the console with its level and source.</summary>
     public class ManualLogSource
     {
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
+        private readonly string _sourceName;
 
-        public string SourceName { get; }
+        public ManualLogSource(string sourceName) => _sourceName = sourceName;
 
         public void LogDebug(object data) => Write("Debug", data);
         public void LogInfo(object data) => Write("Info", data);
         public void LogWarning(object data) => Write("Warning", data);
         public void LogError(object data) => Write("Error", data);
 
-        private void Write(string level, object data) => Console.WriteLine($"[{level}: {SourceName}] {data}");
+        private void Write(string level, object data) => Console.WriteLine($"[{level}: {_sourceName}] {data}");
     }
 }
 

@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkReader reader;
     }
 
@@ -49,7 +48,7 @@ namespace UnityEngine.Networking
             if (!_handlers.TryGetValue(msgType, out NetworkMessageDelegate handler)) return false;
             bool was = NetworkServer.active;
             NetworkServer.active = _toServer;
-            try { handler(new NetworkMessage { msgType = msgType, reader = new NetworkReader(writer.ToArray()) }); }
+            try { handler(new NetworkMessage { reader = new NetworkReader(writer.ToArray()) }); }
             finally { NetworkServer.active = was; }
             return true;
         }

@@ -202,7 +202,6 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.unscaledTime += 1f / 60f;
-            Time.time += Time.timeScale / 60f;
             Each(b =>
             {
                 if (!b.started) { b.started = true; b.Message("Start"); }
@@ -231,7 +230,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float unscaledTime, time;
+        public static float unscaledTime;
         public static float timeScale = 1f;
     }
 
@@ -329,10 +328,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, name = texture.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture.name };
     }
 
     /// <summary>

@@ -80,7 +80,6 @@ namespace UniverseLib.UI
         internal readonly List<Panels.PanelBase> panels = new List<Panels.PanelBase>();
         internal Action updateMethod;
 
-        public string ID { get; internal set; }
         public GameObject RootObject { get; internal set; }
 
         /// <summary>Shows or hides everything under the UI.</summary>
@@ -101,7 +100,7 @@ namespace UniverseLib.UI
 
         public static UIBase RegisterUI(string id, Action updateMethod)
         {
-            var ui = new UIBase { ID = id, RootObject = new GameObject(id, typeof(RectTransform)), updateMethod = updateMethod };
+            var ui = new UIBase { RootObject = new GameObject(id, typeof(RectTransform)), updateMethod = updateMethod };
             registered.Add(ui);
             return ui;
         }
@@ -281,7 +280,6 @@ namespace UniverseLib.UI.Panels
     {
         protected PanelBase(UIBase owner)
         {
-            Owner = owner;
             owner.panels.Add(this);
             UIRoot = UIFactory.CreateVerticalGroup(owner.RootObject, Name, false, false, true, true, 0, default, new Color(0.1f, 0.1f, 0.1f));
             var rect = (RectTransform)UIRoot.transform;
@@ -297,7 +295,6 @@ namespace UniverseLib.UI.Panels
             ConstructPanelContent();
         }
 
-        public UIBase Owner { get; }
         public GameObject UIRoot { get; }
         public GameObject ContentRoot { get; }
         public bool Enabled => UIRoot.activeSelf;

@@ -77,7 +77,6 @@ namespace ZioConfigFile
                 }
                 text.Append('\n');
             }
-            if (!_path.GetDirectory().IsNull && !_fileSystem.DirectoryExists(_path.GetDirectory())) _fileSystem.CreateDirectory(_path.GetDirectory());
             _fileSystem.WriteAllText(_path, text.ToString());
         }
     }
