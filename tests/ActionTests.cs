@@ -104,12 +104,13 @@ public class ActionTests
     public void MonstersSpawnWithTeamEliteAndAiAndKillAllKillsTheMonsterTeam()
     {
         string output = Run(NewSettings(), "press Insert", "click Nav_Monsters",
-            "pick EliteDropdown 2", "click BrainDead", "click Wisp", "pick TeamDropdown 4", "click BrainDead", "click Beetle", "world",
+            "pick EliteDropdown 2", "click BrainDead", "click Wisp", "pick TeamDropdown 4", "click BrainDead", "click Beetle", "pick TeamDropdown 6", "click Beetle", "world",
             "click Kill All Monsters", "world");
         string[] worlds = Worlds(output);
 
         Assert.Contains("team=Monster body=Wisp at (4.0, 0.0, 2.0) elite=FrostCrest items=[] ai=off", Line(worlds[0], "monster WispMaster"));
         Assert.Contains("team=Void body=Beetle at (4.0, 0.0, 2.0) elite=FrostCrest items=[] ai=on", Line(worlds[0], "monster BeetleMaster"));
+        Assert.Contains("team=None body=Beetle", worlds[0]);
         Assert.Contains("body=dead", Line(worlds[1], "monster WispMaster"));
         Assert.Contains("body=Beetle", Line(worlds[1], "monster BeetleMaster"));
     }

@@ -138,7 +138,7 @@ public class MonsterSection : IAeroltSection
         var elite = _eliteDropdown!.value >= 0 && _eliteDropdown.value < _eliteIndices.Count
             ? _eliteIndices[_eliteDropdown.value]
             : EquipmentIndex.None;
-        var team = (TeamIndex)(sbyte)_teamDropdown!.value;
+        var team = (TeamIndex)Enum.GetValues(typeof(TeamIndex)).GetValue(_teamDropdown!.value);
         // Only entries with a live def and a positive count are kept, so the uint cast never sees
         // a negative value.
         var items = _items
