@@ -93,7 +93,8 @@ public class ItemsSection : IAeroltSection
         if (!master) return;
 
         var give = new Dictionary<ItemDef, int>();
-        for (var i = 0; i < UnityEngine.Random.Range(0, 100); i++)
+        var rolls = UnityEngine.Random.Range(0, 100);
+        for (var i = 0; i < rolls; i++)
         {
             var pickup = Aerolt.Classes.ItemHelpers.Chest1DropTable.GeneratePickup(RoR2Application.rng).pickupIndex;
             if (PickupCatalog.GetPickupDef(pickup)?.itemIndex is not { } itemIndex) continue;

@@ -108,9 +108,10 @@ namespace Aerolt.UI.Sections
             UIFactory.SetLayoutElement(btn.Component.gameObject, minWidth: 140, minHeight: 28, flexibleWidth: 0);
 
             // Only one rebind is pending at a time; the last clicked row becomes the target that
-            // TickRebind writes into.
+            // TickRebind writes into, and a row left pending shows its binding again.
             btn.OnClick += () =>
             {
+                if (_rebinding != null) _rebinding.ButtonText!.text = Load.KeyBinds[_rebindingName].Value.ToString();
                 _rebinding = btn;
                 _rebindingName = name;
                 btn.ButtonText.text = "Press a key...";
