@@ -30,11 +30,9 @@ namespace Aerolt.UI.Sections
             Root = UIFactory.CreateVerticalGroup(contentParent, "SettingsSection", false, false, true, true, 6,
                 new Vector4(4f, 4f, 4f, 4f), new Color(0.14f, 0.14f, 0.14f));
             UIFactory.SetLayoutElement(Root, minHeight: 10, flexibleWidth: 9999, flexibleHeight: 0);
-            var parent = Root;
-
-            BuildGeneral(parent);
-            BuildKeybinds(parent);
-            BuildColors(parent);
+            BuildGeneral(Root);
+            BuildKeybinds(Root);
+            BuildColors(Root);
 
             // Keeps the toggle in step with HostOnly changes made outside this page.
             NetworkManager.HostOnlyChanged += OnHostOnlyChangedExternally;
@@ -68,11 +66,11 @@ namespace Aerolt.UI.Sections
                 NetworkManager.HostOnly = on;
             });
 
-            var show = UIFactory.CreateToggle(parent, "ShowIcon", out var t2, out var l2);
-            UIFactory.SetLayoutElement(show.gameObject, minHeight: 28, flexibleWidth: 9999);
-            l2.text = "Show menu icon (top-left logo)";
-            t2.isOn = AeroltIcon.ShowIcon.Value;
-            t2.onValueChanged.AddListener(on =>
+            var showIconObj = UIFactory.CreateToggle(parent, "ShowIcon", out var showIcon, out var showIconLabel);
+            UIFactory.SetLayoutElement(showIconObj, minHeight: 28, flexibleWidth: 9999);
+            showIconLabel.text = "Show menu icon (top-left logo)";
+            showIcon.isOn = AeroltIcon.ShowIcon.Value;
+            showIcon.onValueChanged.AddListener(on =>
             {
                 if (_suppress) return;
                 AeroltIcon.ShowIcon.Value = on;
@@ -151,29 +149,29 @@ namespace Aerolt.UI.Sections
             // current transparency.
             void Apply(float _)
             {
-                var c = new Color(r.value, g.value, b.value, entry.Value.a);
-                entry.Value = c;
-                swatch.color = c;
+                var color = new Color(r.value, g.value, b.value, entry.Value.a);
+                entry.Value = color;
+                swatch.color = color;
             }
             r.onValueChanged.AddListener(Apply);
             g.onValueChanged.AddListener(Apply);
             b.onValueChanged.AddListener(Apply);
 
-            Slider MakeChannel(string ch, float value)
+            Slider MakeChannel(string channel, float value)
             {
-                var group = UIFactory.CreateVerticalGroup(row, $"Ch_{ch}", false, false, true, true, 0);
+                var group = UIFactory.CreateVerticalGroup(row, $"Ch_{channel}", false, false, true, true, 0);
                 UIFactory.SetLayoutElement(group, minWidth: 70, flexibleWidth: 0);
 
-                var t = UIFactory.CreateLabel(group, "L", ch, TextAnchor.MiddleCenter, supportRichText: true);
-                UIFactory.SetLayoutElement(t.gameObject, minHeight: 12, flexibleWidth: 9999);
+                var channelLabel = UIFactory.CreateLabel(group, "L", channel, TextAnchor.MiddleCenter, supportRichText: true);
+                UIFactory.SetLayoutElement(channelLabel.gameObject, minHeight: 12, flexibleWidth: 9999);
 
-                UIFactory.CreateSlider(group, "S", out var s);
-                UIFactory.SetLayoutElement(s.gameObject, minHeight: 14, minWidth: 60, flexibleWidth: 9999);
+                UIFactory.CreateSlider(group, "S", out var slider);
+                UIFactory.SetLayoutElement(slider.gameObject, minHeight: 14, minWidth: 60, flexibleWidth: 9999);
                 // The 0 to 1 range matches Unity Color channels; 0.5 is roughly 128 of 255.
-                s.minValue = 0f;
-                s.maxValue = 1f;
-                s.value = value;
-                return s;
+                slider.minValue = 0f;
+                slider.maxValue = 1f;
+                slider.value = value;
+                return slider;
             }
         }
 
