@@ -104,12 +104,12 @@ namespace Aerolt.UI.Sections
         private void FilterUpdated(string text)
         {
             if (!_built) return;
-            string f = text?.ToLowerInvariant() ?? "";
+            string filter = text?.ToLowerInvariant() ?? "";
 
             foreach (var kv in _rows)
             {
                 string name = Language.GetString(kv.Key.baseNameToken).ToLowerInvariant();
-                kv.Value.SetActive(string.IsNullOrEmpty(f) || name.Contains(f));
+                kv.Value.SetActive(string.IsNullOrEmpty(filter) || name.Contains(filter));
             }
         }
 

@@ -138,8 +138,8 @@ public class BuffsSection : IAeroltSection
 
         // Sends the whole list, zeros included, keyed by buffIndex, so buffs left at 0 are also
         // set.
-        var idx = _list.Entries.ToDictionary(kvp => kvp.Key.buffIndex, kvp => (uint)kvp.Value.Count);
-        new SetBuffCountMessage(body, idx).SendToServer();
+        var counts = _list.Entries.ToDictionary(kvp => kvp.Key.buffIndex, kvp => (uint)kvp.Value.Count);
+        new SetBuffCountMessage(body, counts).SendToServer();
         RebuildOwnedGrid();
     }
 
