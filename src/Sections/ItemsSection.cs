@@ -81,7 +81,7 @@ public class ItemsSection : IAeroltSection
         // Each item outside the filter list is set to its current count plus one, so one of each
         // is added.
         var give = ContentManager.itemDefs
-            .Except(Aerolt.Classes.ItemHelpers.GiveAllFilteredItems)
+            .Except(ItemHelpers.GiveAllFilteredItems)
             .ToDictionary(x => x, def => master.inventory.GetItemCountEffective(def) + 1);
         new SetItemCountMessage(master.inventory, give).SendToServer();
         _grid?.Refresh();
@@ -96,7 +96,7 @@ public class ItemsSection : IAeroltSection
         var rolls = UnityEngine.Random.Range(0, 100);
         for (var i = 0; i < rolls; i++)
         {
-            var pickup = Aerolt.Classes.ItemHelpers.Chest1DropTable.GeneratePickup(RoR2Application.rng).pickupIndex;
+            var pickup = ItemHelpers.Chest1DropTable.GeneratePickup(RoR2Application.rng).pickupIndex;
             if (PickupCatalog.GetPickupDef(pickup)?.itemIndex is not { } itemIndex) continue;
             var def = ItemCatalog.GetItemDef(itemIndex);
             if (def == null) continue;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Aerolt.Messages;
 using BepInEx;
@@ -19,7 +20,7 @@ namespace Aerolt.UI.Sections
         /// <summary>
         /// Keyed by SceneDef so the search can show or hide each scene's button.
         /// </summary>
-        private readonly System.Collections.Generic.Dictionary<SceneDef, GameObject> _sceneButtons = new();
+        private readonly Dictionary<SceneDef, GameObject> _sceneButtons = new();
         private bool _built;
 
         public string Title => "Teleporter";
