@@ -18,7 +18,7 @@ public class NotesPlugin : BaseUnityPlugin
 
     private void Update()
     {
-        if (_lateAdded || !Aerolt.UI.AeroltUniverseUI.IsReady) return;
+        if (_lateAdded || !AeroltUniverseUI.IsReady) return;
         _lateAdded = true;
         AeroltAPI.RegisterSection(new NoteSection("Late Notes"));
     }
