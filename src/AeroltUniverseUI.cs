@@ -164,10 +164,7 @@ namespace Aerolt.UI
         public override int MinHeight => 450;
         public override Vector2 DefaultAnchorMin => new Vector2(0.25f, 0.25f);
         public override Vector2 DefaultAnchorMax => new Vector2(0.75f, 0.75f);
-        /// <summary>
-        /// The offsets are half the minimum size: 650 / 2 = 325 and 450 / 2 = 225.
-        /// </summary>
-        public override Vector2 DefaultPosition => new Vector2(-325f, 225f);
+        public override Vector2 DefaultPosition => new Vector2(-MinWidth / 2f, MinHeight / 2f);
 
         protected override void ConstructPanelContent()
         {

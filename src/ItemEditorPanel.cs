@@ -67,7 +67,7 @@ public class ItemEditorWindow : PanelBase
     public override int MinHeight => 500;
     public override Vector2 DefaultAnchorMin => new Vector2(0.2f, 0.2f);
     public override Vector2 DefaultAnchorMax => new Vector2(0.8f, 0.8f);
-    public override Vector2 DefaultPosition => new Vector2(-380f, 250f);
+    public override Vector2 DefaultPosition => new Vector2(-MinWidth / 2f, MinHeight / 2f);
     protected override void OnClosePanelClicked() => SetActive(false);
     /// <summary>
     /// Swapping targets relabels the right side and redraws both grids. Before the panel is built,
