@@ -16,19 +16,19 @@ namespace Aerolt.UI;
 public class PlayerInventoryTarget : IItemEditTarget
 {
     public string RightLabel => "Player Inventory";
-    public int GetCount(ItemDef def) { Inventory inv = Inv(); return inv ? inv.GetItemCountEffective(def) : 0; }
+    public int GetCount(ItemDef def) { Inventory inventory = GetInventory(); return inventory ? inventory.GetItemCountEffective(def) : 0; }
     public void Adjust(ItemDef def, int amount)
     {
-        Inventory inv = Inv(); if (!inv || amount == 0) return;
+        Inventory inventory = GetInventory(); if (!inventory || amount == 0) return;
         // Example: current 3 and amount -5 give 0. Current 0 with a removal gives no change, so
         // nothing is sent.
-        int current = inv.GetItemCountEffective(def); int newCount = Mathf.Max(0, current + amount);
+        int current = inventory.GetItemCountEffective(def); int newCount = Mathf.Max(0, current + amount);
         if (newCount == current) return;
         // The absolute new count is sent to the server, not the delta. The local inventory isn't
         // touched here.
-        new SetItemCountMessage(inv, new Dictionary<ItemDef, int> { { def, newCount } }).SendToServer();
+        new SetItemCountMessage(inventory, new Dictionary<ItemDef, int> { { def, newCount } }).SendToServer();
     }
-    private static Inventory Inv()
+    private static Inventory GetInventory()
     { 
         NetworkUser user = PlayerSelection.Selected;
         if (!user || !user.master) return null; return user.master.inventory ? user.master.inventory : null; }
